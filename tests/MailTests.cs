@@ -5,7 +5,6 @@ using Xunit;
 
 namespace TordaDor.Tests
 {
-    [Collection("Log")]
     public class MailTests
     {
         [Fact]
@@ -19,7 +18,7 @@ namespace TordaDor.Tests
                 Assert.Equal("DEV: New lead", server.ReceivedEmail[0].Headers["Subject"]);
             }
 
-            File.Delete(Log.Path);
+            Log.Delete();
             new Helper().SendEmail(new MailMessage("leads@localhost", "sales@localhost", "New lead", "Body"));
 
             Assert.Contains("SendEmail FAILED", File.ReadAllText(Log.Path));
