@@ -44,14 +44,13 @@ namespace TordaDor.Tests
         [Fact]
         public void AddLeadPostsTheSignedLeadAndLogsIt()
         {
-            Assert.True(new Service().AddLead(Lead("Water Testing", null), "Dealer", 3));
+            Assert.Equal("7", AddLeadAndReadInterest(Lead("Water Testing", null)));
 
             JObject record = netSuite.Records.Single();
             Assert.Equal("Ann \"Nan\"", (string)record["firstName"]);
             Assert.Equal("Lee", (string)record["lastName"]);
             Assert.Equal("ann@localhost", (string)record["email"]);
             Assert.Equal(3, (int)record["subsidiary"]);
-            Assert.Equal("7", (string)record["custentityprimary_interest"]);
             Assert.Contains("TordaDor.Service_AddLead:Success Netsuite - Json Payload: {", File.ReadAllText(Log.Path));
         }
 
