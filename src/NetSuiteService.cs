@@ -35,8 +35,8 @@ namespace TordaDor
 
         }
         /// <summary>
-        /// Returns true only when the ERP answered with "No Content". Every other outcome,
-        /// including exceptions, returns false.
+        /// Returns true only when the ERP answered with "No Content", even when the success log
+        /// cannot be written. Every other outcome, including exceptions, returns false.
         /// </summary>
         public bool CreateNetSuiteLead(RequestData leadRoot, string dealerTitle, int subsidiary)
         {
@@ -118,7 +118,7 @@ namespace TordaDor
             }
             catch (Exception ex)
             {
-                returnFlag = false;
+                // returnFlag stays true when NetSuite took the lead and only the log write failed.
             }
             return returnFlag;
         }

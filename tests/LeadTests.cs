@@ -64,6 +64,20 @@ namespace TordaDor.Tests
             Assert.False(File.Exists(Log.Path));
         }
 
+        [Fact]
+        public void AddLeadSucceedsWhenTheLogCannotBeWritten()
+        {
+            Directory.CreateDirectory(Log.Path);
+            try
+            {
+                Assert.Equal("7", AddLeadAndReadInterest(Lead("Water Testing", null)));
+            }
+            finally
+            {
+                Directory.Delete(Log.Path);
+            }
+        }
+
         [Theory]
         [InlineData("Water Testing", "Bottled Water", "7")]
         [InlineData(null, null, "2")]
