@@ -269,8 +269,8 @@ namespace TordaDor
             }; ;
         }
         /// <summary>
-        /// Hand-built JSON. The entityStatus id 6, Purpose and PreferredMethodofCommunication are
-        /// literals, so the values prepared for them in netSuiteRoot are not sent.
+        /// Hand-built JSON. The entityStatus id 6 is a literal, so the entityStatus_id setting
+        /// prepared in netSuiteRoot is not sent.
         /// </summary>
         private String PayLoad(RequestData leadRoot, string dealerTitle, int subsidiary)
         {
@@ -308,13 +308,13 @@ namespace TordaDor
             " +
                      @"    """ + "receivepromotions" + @""":  """ + JsonEscape(marketingRequestRoot.receivepromotions) + @""", 
             " +
-                     @"    """ + "Purpose" + @""": ""Resedential"", 
+                     @"    """ + "Purpose" + @""": """ + JsonEscape(marketingRequestRoot.Purpose) + @""", 
             " +
                      @"    """ + "SelectaProduct" + @""": """", 
             " +
                      @"    """ + "custentityprimary_interest" + @""":  """ + marketingRequestRoot.AreaofInterest + @""", 
             " +
-                     @"    """ + "PreferredMethodofCommunication" + @""": ""email"", 
+                     @"    """ + "PreferredMethodofCommunication" + @""": """ + JsonEscape(marketingRequestRoot.PreferredMethodofCommunication) + @""", 
             " +
                      @"    """ + "custentity_questioncomment" + @""":  """ + JsonEscape(marketingRequestRoot.message) + @""", 
             " +
