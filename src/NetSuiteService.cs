@@ -370,8 +370,8 @@ namespace TordaDor
 
         private System.Data.DataSet GetNetSuiteDealerInterestType(string InterestDescription)
         {
-            // The connection is not in a using block. If Fill throws, the connection is never
-            // closed and the exception falls through to the caller's catch.
+            // If Fill throws, the connection is still closed and the exception falls through to
+            // the caller's catch.
             SqlConnection sqlConn = new SqlConnection(ConfigurationManager.ConnectionStrings["CPORTConnectionString"].ToString());
             SqlCommand sqlCmd = new SqlCommand();
             sqlCmd.CommandText = "Melmevik_SP_Get_NetSuite_Dealer_InterestType";
@@ -384,8 +384,14 @@ namespace TordaDor
             SqlDataAdapter sqlAdapter = new SqlDataAdapter();
             sqlAdapter.SelectCommand = sqlCmd;
             DataSet ds = new DataSet();
-            sqlAdapter.Fill(ds);
-            sqlConn.Close();
+            try
+            {
+                sqlAdapter.Fill(ds);
+            }
+            finally
+            {
+                sqlConn.Close();
+            }
 
             return ds;
         }
