@@ -44,7 +44,10 @@ namespace TordaDor
                 client.UseDefaultCredentials = smtpSection.Network.DefaultCredentials; ;
                 client.Credentials = credention;
                 client.Port = smtpSection.Network.Port;
-                client.Send(msg);
+                using (client)
+                {
+                    client.Send(msg);
+                }
             }
             catch (Exception ex)
             {
