@@ -37,12 +37,12 @@ namespace TordaDor
                     EnableSsl = smtpSection.Network.EnableSsl
                 };
 
-                NetworkCredential credention = new NetworkCredential(smtpSection.Network.UserName, smtpSection.Network.Password);
+                NetworkCredential credential = new NetworkCredential(smtpSection.Network.UserName, smtpSection.Network.Password);
 
                 // Credentials are assigned after UseDefaultCredentials, because setting that flag
                 // on SmtpClient replaces Credentials.
                 client.UseDefaultCredentials = smtpSection.Network.DefaultCredentials; ;
-                client.Credentials = credention;
+                client.Credentials = credential;
                 client.Port = smtpSection.Network.Port;
                 using (client)
                 {

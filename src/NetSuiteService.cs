@@ -29,7 +29,7 @@ namespace TordaDor
             oauth_version = ConfigurationManager.AppSettings["oauth_version"];
             consumer_secret = ConfigurationManager.AppSettings["consumer_secret"];
             token_secret = ConfigurationManager.AppSettings["token_secret"];
-            entityStatus_id1 = ConfigurationManager.AppSettings["entityStatus_id"];
+            entityStatus_id = ConfigurationManager.AppSettings["entityStatus_id"];
             urlPost = ConfigurationManager.AppSettings["urlPost"];
 
 
@@ -128,7 +128,7 @@ namespace TordaDor
         /// guarantees (ordinal order). Each pair is escaped as a whole, so '=' and '&amp;' become
         /// %3D and %26 as the scheme expects.
         /// </summary>
-        public string generateSignature(string httpMethod, string timestamp, string nonce, SortedDictionary<string, string> data, string url1)
+        public string generateSignature(string httpMethod, string timestamp, string nonce, SortedDictionary<string, string> data, string url)
         {
 
 
@@ -149,7 +149,7 @@ namespace TordaDor
             finalSignSB.Append("&");
             // The URL is escaped whole, including any query string, so query parameters are not
             // split out and sorted into the parameter list.
-            var encodedUrl = Uri.EscapeDataString(url1);
+            var encodedUrl = Uri.EscapeDataString(url);
             finalSignSB.Append(encodedUrl);
             finalSignSB.Append("&");
             bool isFirst = true;
@@ -222,26 +222,26 @@ namespace TordaDor
         /// </summary>
         private NetSuiteRoot netSuiteRoot(RequestData leadRoot, string dealerTitle, int subsidiary)
         {
-            string ndeaultPreferredMethodofCommunication = ConfigurationManager.AppSettings["PreferredMethodofCommunication"];
-            string ndeaultPurpose = ConfigurationManager.AppSettings["Purpose"];
-            string ndeaultAreaofInterest = ConfigurationManager.AppSettings["AreaofInterest"];
-            string ndeaultreceivepromotions = ConfigurationManager.AppSettings["receivepromotions"];
+            string defaultPreferredMethodofCommunication = ConfigurationManager.AppSettings["PreferredMethodofCommunication"];
+            string defaultPurpose = ConfigurationManager.AppSettings["Purpose"];
+            string defaultAreaofInterest = ConfigurationManager.AppSettings["AreaofInterest"];
+            string defaultreceivepromotions = ConfigurationManager.AppSettings["receivepromotions"];
 
             if (!String.IsNullOrEmpty(leadRoot.PreferredMethodofCommunication))
-                ndeaultPreferredMethodofCommunication = leadRoot.PreferredMethodofCommunication;
+                defaultPreferredMethodofCommunication = leadRoot.PreferredMethodofCommunication;
 
             if (!String.IsNullOrEmpty(leadRoot.Purpose))
-                ndeaultPurpose = leadRoot.Purpose;
+                defaultPurpose = leadRoot.Purpose;
 
             if (!String.IsNullOrEmpty(leadRoot.AreaofInterest))
-                ndeaultAreaofInterest = leadRoot.AreaofInterest;
+                defaultAreaofInterest = leadRoot.AreaofInterest;
 
             if (!String.IsNullOrEmpty(leadRoot.Interest))
-                ndeaultAreaofInterest = leadRoot.Interest;
+                defaultAreaofInterest = leadRoot.Interest;
 
             return new NetSuiteRoot
             {
-                entityStatus_id = int.Parse(entityStatus_id1),
+                entityStatus_id = int.Parse(entityStatus_id),
                 firstName = leadRoot.FirstName,
                 lastName = leadRoot.LastName,
                 email = leadRoot.EmailAddress,
@@ -251,11 +251,11 @@ namespace TordaDor
                 zipcode = leadRoot.PostalCode,
                 category = 1,
                 subsidiary = subsidiary,
-                receivepromotions = ndeaultreceivepromotions,
-                Purpose = ndeaultPurpose,
+                receivepromotions = defaultreceivepromotions,
+                Purpose = defaultPurpose,
                 SelectaProduct = "",
-                AreaofInterest = getInterestTypeValue(ndeaultAreaofInterest),
-                PreferredMethodofCommunication = ndeaultPreferredMethodofCommunication,
+                AreaofInterest = getInterestTypeValue(defaultAreaofInterest),
+                PreferredMethodofCommunication = defaultPreferredMethodofCommunication,
                 message = leadRoot.Notes,
                 SserviceDate = "",
                 SserviceTime = "",
@@ -427,7 +427,7 @@ namespace TordaDor
 
             return interestValue;
         }
-        private int getInterestTypeValue1(string input)
+        private int getFixedInterestTypeValue(string input)
         {
             /* 
              * 1	Water Softening and Salt-Free Conditioner
@@ -492,7 +492,7 @@ namespace TordaDor
 
         private string token_secret { get; set; }
 
-        private string entityStatus_id1 { get; set; }
+        private string entityStatus_id { get; set; }
 
         private string urlPost { get; set; }
     }
