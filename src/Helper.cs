@@ -41,7 +41,7 @@ namespace TordaDor
 
                 // Credentials are assigned after UseDefaultCredentials, because setting that flag
                 // on SmtpClient replaces Credentials.
-                client.UseDefaultCredentials = smtpSection.Network.DefaultCredentials; ;
+                client.UseDefaultCredentials = smtpSection.Network.DefaultCredentials;
                 client.Credentials = credential;
                 client.Port = smtpSection.Network.Port;
                 using (client)

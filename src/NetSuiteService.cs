@@ -51,7 +51,6 @@ namespace TordaDor
 
                 // Timestamp and nonce are fresh per call and stored in fields. Concurrent calls on
                 // one instance could therefore mix them between signing and the header.
-                Uri uri1 = new Uri(urlPost);
                 oauth_timestamp = GenerateTimeStamp();
                 oauth_nonce = GenerateNonce(12);
                 SortedDictionary<string, string> data = new SortedDictionary<string, string>();
@@ -86,7 +85,6 @@ namespace TordaDor
                 // The parameters in the header must match the ones signed in generateSignature.
                 // The realm is sent in the header but is not part of the signature.
                 authorizationHeader.AppendFormat("oauth_signature=\"{0}\"", oauth_signature);
-                string header = authorizationHeader.ToString();
 
 
 
@@ -116,7 +114,7 @@ namespace TordaDor
                     File.AppendAllText(System.Web.HttpRuntime.AppDomainAppPath + @"\App_Data\LeadsMelmevikComLog.txt", "TordaDor.Service_AddLead:Success Netsuite - Json Payload: " + payload + "   " + DateTime.Now.ToLongTimeString() + Environment.NewLine);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // returnFlag stays true when NetSuite took the lead and only the log write failed.
             }
@@ -140,9 +138,6 @@ namespace TordaDor
                    {"oauth_nonce", nonce},
                    {"oauth_version", oauth_version}
              };
-            foreach (var item in data)
-            {
-            }
 
             var finalSignSB = new StringBuilder();
             finalSignSB.Append(httpMethod.ToUpper());
@@ -266,7 +261,7 @@ namespace TordaDor
                 addressBook_zip = leadRoot.PostalCode,
                 addressBook_defaultBilling = true,
                 addressBook_defaultShipping = true
-            }; ;
+            };
         }
         /// <summary>
         /// Hand-built JSON. The entityStatus id 6 is a literal, so the entityStatus_id setting
@@ -344,9 +339,9 @@ namespace TordaDor
             " +
                      @"         },
             " +
-                     @"         """ + "defaultBilling" + @""": " + billingAddress.ToLower() + @", 
+                     @"         """ + "defaultBilling" + @""": " + billingAddress + @", 
             " +
-                     @"         """ + "defaultShipping" + @""": " + shippingAddress.ToLower() + @"
+                     @"         """ + "defaultShipping" + @""": " + shippingAddress + @"
             " +
                      @"        }]
             " +
@@ -406,8 +401,7 @@ namespace TordaDor
 
             try
             {
-                System.Data.DataSet ds = new System.Data.DataSet();
-                ds = GetNetSuiteDealerInterestType(InterestDescription);
+                System.Data.DataSet ds = GetNetSuiteDealerInterestType(InterestDescription);
 
                 if (ds.Tables[0].Rows.Count > 0)
                 {
